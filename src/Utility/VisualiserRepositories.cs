@@ -1,0 +1,40 @@
+using UnityEditor;
+using UnityEngine;
+using UnityEngine.UIElements;
+
+namespace TimberVisualiser.Utility;
+
+/// <summary>
+/// Loads packaged assets by path inside the package cache, so these paths only resolve when the
+/// package is installed under that name.
+/// </summary>
+internal static class VisualiserRepositories {
+  private const string IconPath =
+    "Library/PackageCache/com.battery.timber-visualiser/Data/Icons/";
+
+  private const string MeshPath =
+    "Library/PackageCache/com.battery.timber-visualiser/Data/Meshes/";
+
+  private const string UIPath =
+    "Library/PackageCache/com.battery.timber-visualiser/Data/Views/";
+
+  /// <summary>
+  /// The name is given without extension; ".fbx" is appended, e.g. "Cube" loads "Cube.fbx" in the
+  /// Meshes folder.
+  /// </summary>
+  public static Mesh GetMesh(string meshName) {
+    return AssetDatabase.LoadAssetAtPath<Mesh>($"{MeshPath}{meshName}.fbx");
+  }
+
+  public static Texture2D GetTexture(string textureName) {
+    return AssetDatabase.LoadAssetAtPath<Texture2D>($"{IconPath}{textureName}.png");
+  }
+
+  public static VisualElement GetVisualElement(string name) {
+    // If no view exists at this path, tree is null and Instantiate fails.
+    var tree = AssetDatabase.LoadAssetAtPath<VisualTreeAsset>($"{UIPath}{name}.uxml");
+    var el = tree.Instantiate();
+
+    return el;
+  }
+}
