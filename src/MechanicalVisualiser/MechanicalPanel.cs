@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Timberborn.Common;
 using Timberborn.Coordinates;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;

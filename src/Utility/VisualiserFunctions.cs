@@ -14,22 +14,22 @@ internal static class VisualiserFunctions {
   /// Swaps y and z: the game's height axis is z, Unity's is y. For example (1, 2, 3) becomes (1, 3,
   /// 2).
   /// </summary>
-  public static Vector3 TimberbornToUnityVector(Vector3 vector) {
+  public static Vector3 TimberbornToUnityVector(this Vector3 vector) {
     return new Vector3(vector.x, vector.z, vector.y);
   }
 
-  public static Vector3Int TimberbornToUnityVector(Vector3Int vector) {
+  public static Vector3Int TimberbornToUnityVector(this Vector3Int vector) {
     return new Vector3Int(vector.x, vector.z, vector.y);
   }
 
   /// <summary>
   /// Expects a vector already in Unity order, because it shifts y, the height after the swap.
   /// </summary>
-  public static Vector3 CorrectFromBaseZ(Vector3 vector, float baseZ) {
+  public static Vector3 CorrectFromBaseZ(this Vector3 vector, float baseZ) {
     return new Vector3(vector.x, vector.y - baseZ, vector.z);
   }
 
-  public static Vector3Int CorrectFromBaseZ(Vector3Int vector, int baseZ) {
+  public static Vector3Int CorrectFromBaseZ(this Vector3Int vector, int baseZ) {
     return new Vector3Int(vector.x, vector.y - baseZ, vector.z);
   }
 }
