@@ -23,7 +23,6 @@ namespace UnityEngine
         public static readonly Vector3 zero = new(0, 0, 0);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator /(Vector3 a, float d) => new(a.x / d, a.y / d, a.z / d);
         public static bool operator ==(Vector3 a, Vector3 b) => a.Equals(b);
         public static bool operator !=(Vector3 a, Vector3 b) => !a.Equals(b);
@@ -37,7 +36,7 @@ namespace UnityEngine
     {
         public int x, y, z;
         public Vector3Int(int x, int y, int z) { this.x = x; this.y = y; this.z = z; }
-        public static readonly Vector3Int zero = new(0, 0, 0), one = new(1, 1, 1);
+        public static readonly Vector3Int one = new(1, 1, 1);
         public static readonly Vector3Int right = new(1, 0, 0), left = new(-1, 0, 0);
         public static readonly Vector3Int up = new(0, 1, 0), down = new(0, -1, 0);
         public static readonly Vector3Int forward = new(0, 0, 1), back = new(0, 0, -1);
@@ -79,7 +78,6 @@ namespace UnityEngine
         public bool Equals(Color other) => r == other.r && g == other.g && b == other.b && a == other.a;
         public override bool Equals(object obj) => obj is Color other && Equals(other);
         public override int GetHashCode() => HashCode.Combine(r, g, b, a);
-        public override string ToString() => "RGBA " + ColorUtility.ToHtmlStringRGBA(this);
     }
 
     public static class ColorUtility
