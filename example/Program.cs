@@ -28,7 +28,7 @@ public class EditorHost
     private readonly SceneView _sceneView = new();
     private readonly Dictionary<string, EditorToolbarToggle> _toggles = new();
     private readonly Dictionary<string, MethodInfo> _menuItems = new();
-    private readonly List<MethodInfo> _gizmoMethods;
+    private readonly List<(MethodInfo method, GizmoType flags, Type componentType)> _gizmoMethods;
     private readonly List<Type> _editors;
     private readonly List<GameObject> _objects = new();
     private GameObject _inspected;
@@ -57,7 +57,8 @@ public class EditorHost
         }
 
         var methods = types.SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)).ToList();
-        _gizmoMethods = methods.Where(m => m.IsDefined(typeof(DrawGizmo))).ToList();
+        _gizmoMethods = methods.Where(m => m.IsDefined(typeof(DrawGizmo)))
+            .Select(m => (m, m.GetCustomAttribute<DrawGizmo>().drawOptions, m.GetParameters()[0].ParameterType)).ToList();
         foreach (var method in methods.Where(m => m.IsDefined(typeof(MenuItem))))
             _menuItems[method.GetCustomAttribute<MenuItem>().menuItem] = method;
         _editors = types.Where(t => t.IsDefined(typeof(CustomEditor))).ToList();
@@ -133,13 +134,14 @@ public class EditorHost
     /// <summary>An input pass when the user acts, then a repaint of the windows and the scene view.</summary>
     private void Frame()
     {
-        if (EditorGUILayout.pick != null || GUILayout.click != null || Handles.dragHeight != null)
+        static bool InputPending() => EditorGUILayout.pick != null || GUILayout.click != null || Handles.dragHeight != null;
+
+        if (InputPending())
         {
             Event.current.type = EventType.MouseUp;
             foreach (var window in EditorWindow.openWindows) Call(() => EditorWindow.Message(window, "OnGUI"));
             Call(_sceneView.OnGUI);
-            if (EditorGUILayout.pick != null || GUILayout.click != null || Handles.dragHeight != null)
-                Console.WriteLine("No colour field, button or handle took that input.");
+            if (InputPending()) Console.WriteLine("No colour field, button or handle took that input.");
             EditorGUILayout.pick = null;
             GUILayout.click = null;
             Handles.dragHeight = null;
@@ -155,10 +157,8 @@ public class EditorHost
         var selected = Selection.activeGameObject;
         if (selected != _inspected) Inspect(selected);
         if (Inspector != null) Call(() => EditorWindow.Message(Inspector, "OnSceneGUI"));
-        foreach (var method in _gizmoMethods)
+        foreach (var (method, flags, componentType) in _gizmoMethods)
         {
-            var flags = method.GetCustomAttribute<DrawGizmo>().drawOptions;
-            var componentType = method.GetParameters()[0].ParameterType;
             foreach (var component in _objects.SelectMany(o => o.components).Where(componentType.IsInstanceOfType))
             {
                 var gizmoType = component.gameObject == selected ? GizmoType.Selected : GizmoType.NonSelected | GizmoType.NotInSelectionHierarchy;

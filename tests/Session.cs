@@ -46,12 +46,8 @@ internal static class Session
     public static (EditorHost host, string[] lines) Launch(params string[] commands)
     {
         EditorHost host = null;
-        var lines = Capture(() =>
-        {
-            host = new EditorHost();
-            foreach (var command in commands) host.Run(command);
-        });
-        return (host, lines);
+        var lines = Capture(() => host = new EditorHost());
+        return (host, lines.Concat(Run(host, commands)).ToArray());
     }
 
     public static string[] Run(EditorHost host, params string[] commands) =>
