@@ -1,7 +1,7 @@
 // The start: a console host that plays the Unity editor for the package, and no more. Its build
-// folder is the Unity project, with the package's Data/ in Library/PackageCache. It loads the
-// project's assemblies, runs the [InitializeOnLoad] classes, makes the [Overlay] toolbars and, after
-// each command read from standard input, runs one editor frame.
+// folder is the Unity project, with the package embedded in Packages/. It loads the project's
+// assemblies, runs the [InitializeOnLoad] classes, makes the [Overlay] toolbars and, after each
+// command read from standard input, runs one editor frame.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

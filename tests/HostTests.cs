@@ -104,6 +104,12 @@ public class HostTests
         Assert.Contains("Handles.DrawLine (1.00, 0.50, 0.00) to (1.00, 0.50, 2.00) colour FF752ABF", frame);
         Assert.Contains(SizeCube, frame);
         Assert.Contains(EntranceMarker, frame);
+
+        frame = Start("open " + Prefab(json => ((JArray)json["components"]).RemoveAt(1))).lines;
+        Assert.Contains(SizeCube, frame);
+        Assert.DoesNotContain(frame, l => l.StartsWith("Handles.DrawLine") || l.StartsWith("NullReferenceException"));
+        frame = Start("open " + Prefab(json => ((JArray)json["components"]).RemoveAt(0))).lines;
+        Assert.DoesNotContain(frame, l => l.StartsWith("NullReferenceException"));
     }
 
     [Fact]
@@ -116,6 +122,10 @@ public class HostTests
         Assert.Equal(5, frame.Count(l => l.StartsWith(ClusterMarker) && l.EndsWith("colour 00C8C8FF")));
         Assert.Contains(ClusterMarker + " (0 vertices, 0 triangles) at (0.00, 0.50, 0.50) rotation (0.00, 0.71, 0.00, 0.71) colour 00C8C8FF", frame);
         Assert.Contains(ClusterMarker + " (0 vertices, 0 triangles) at (1.50, 1.00, 1.50) rotation (0.71, 0.00, 0.00, 0.71) colour 00C8C8FF", frame);
+
+        frame = Start("open " + Prefab(json => json["children"][0]["components"] = new JArray(new JObject((JObject)json["components"][0]) { ["BaseZ"] = 3 }))).lines;
+        Assert.Equal(2, frame.Count(l => l.StartsWith("Gizmos.DrawMesh 'TransputCW' (0 vertices, 0 triangles) at (0.50, 0.50, 0.00)")));
+        Assert.DoesNotContain(frame, l => l.Contains(", -2.50, "));
     }
 
     [Fact]

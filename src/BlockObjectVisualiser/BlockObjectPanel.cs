@@ -26,7 +26,7 @@ namespace TimberVisualiser.BlockObjectVisualiser
     /// Toolbar overlay for the scene view. Its toggles share static flags, so every scene view and
     /// every toggle instance reads and writes the same state.
     /// </summary>
-    [Icon("Packages/com.example.timber-visualiser/Data/Icons/Grid.png")]
+    [Icon("Packages/com.battery.timber-visualiser/Data/Icons/Grid.png")]
     [Overlay(typeof(SceneView), "Block Object Visualiser", true)]
     internal class BlockObjectPanel : ToolbarOverlay
     {
@@ -51,12 +51,14 @@ namespace TimberVisualiser.BlockObjectVisualiser
         }
 
         /// <summary>
-        /// Only the scene GUI callback is removed here. The prefab stage subscription stays, and it
-        /// is static.
+        /// Both subscriptions are removed when the editor destroys this toolbar, so no handler is
+        /// left behind.
         /// </summary>
-        ~BlockObjectPanel()
+        public override void OnWillBeDestroyed()
         {
             SceneView.duringSceneGui -= OnSceneGUI;
+            PrefabStage.prefabStageOpened -= OnPrefabStageOpened;
+            base.OnWillBeDestroyed();
         }
 
         /// <summary>
@@ -233,13 +235,13 @@ namespace TimberVisualiser.BlockObjectVisualiser
             _blockObject = go.GetComponentInParent<BlockObject>();
             _hasBlockObject = _blockObject != null;
 
-            // Carries on when either component is found. The draw steps below read members of both
-            // _blockObject and _placeableBlockObject.
-            if (!((_hasBlockObject || _hasPlaceableBlockObject) && _showVisualisations)) return;
+            // Every draw step below reads _blockObject, and the pivot also reads
+            // _placeableBlockObject, so each runs only when what it reads is found.
+            if (!(_hasBlockObject && _showVisualisations)) return;
 
             if (_showOccupation) DoSliceHandle();
             if (_showBaseZ) DrawBaseZ();
-            if (_showPivot) DrawCustomPivot();
+            if (_showPivot && _hasPlaceableBlockObject) DrawCustomPivot();
             if (_showSize) DrawSize();
         }
 

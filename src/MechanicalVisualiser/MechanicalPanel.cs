@@ -19,7 +19,7 @@ namespace TimberVisualiser.MechanicalVisualiser
     /// The 'Mechanical Visualiser' panel shown when the block is selected within the build section of the game.
     /// </summary>
     [Overlay(typeof(SceneView), "Mechanical Visualiser", true)]
-    [Icon("Packages/TimberVisualiser/Data/Icons/Gears.png")]
+    [Icon("Packages/com.battery.timber-visualiser/Data/Icons/Gears.png")]
     internal class MechanicalPanel : ToolbarOverlay
     {
         // Element IDs for toggles
@@ -90,9 +90,9 @@ namespace TimberVisualiser.MechanicalVisualiser
                 return;
             }
 
-            // The last block handed to the gizmo callback is kept in a static field and read later
-            // to find BaseZ when positioning markers.
-            _blockObject = blockObject;
+            // The selected building's block is kept in a static field and read later to find BaseZ
+            // when positioning markers, whichever block this callback was handed.
+            _blockObject = Selection.activeGameObject.GetComponentInParent<BlockObject>();
 
             if (_blockObject == null)
             {

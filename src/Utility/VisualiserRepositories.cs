@@ -5,18 +5,18 @@ using UnityEngine.UIElements;
 namespace TimberVisualiser.Utility;
 
 /// <summary>
-/// Loads packaged assets by path inside the package cache, so these paths only resolve when the
+/// Loads packaged assets by their path under Packages/, so these paths only resolve when the
 /// package is installed under that name.
 /// </summary>
 internal static class VisualiserRepositories {
   private const string IconPath =
-    "Library/PackageCache/com.battery.timber-visualiser/Data/Icons/";
+    "Packages/com.battery.timber-visualiser/Data/Icons/";
 
   private const string MeshPath =
-    "Library/PackageCache/com.battery.timber-visualiser/Data/Meshes/";
+    "Packages/com.battery.timber-visualiser/Data/Meshes/";
 
   private const string UIPath =
-    "Library/PackageCache/com.battery.timber-visualiser/Data/Views/";
+    "Packages/com.battery.timber-visualiser/Data/Views/";
 
   /// <summary>
   /// The name is given without extension; ".fbx" is appended, e.g. "Cube" loads "Cube.fbx" in the

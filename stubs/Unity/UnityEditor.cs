@@ -60,9 +60,10 @@ namespace UnityEditor
 
     public static class AssetDatabase
     {
-        /// <summary>The path is relative to the project's root, the current folder.</summary>
+        /// <summary>The path is relative to the project's root, the current folder, and lies in Assets/
+        /// or Packages/.</summary>
         public static T LoadAssetAtPath<T>(string assetPath) where T : UnityEngine.Object, new() =>
-            File.Exists(assetPath) ? new T { name = Path.GetFileNameWithoutExtension(assetPath) } : null;
+            (assetPath.StartsWith("Assets/") || assetPath.StartsWith("Packages/")) && File.Exists(assetPath) ? new T { name = Path.GetFileNameWithoutExtension(assetPath) } : null;
 
         // Assets are read from disk at each load, so there is nothing to refresh.
         public static void Refresh() { }
@@ -220,6 +221,7 @@ namespace UnityEditor.Overlays
     {
         public readonly string[] toolbarElements;
         protected ToolbarOverlay(params string[] toolbarElementIds) => toolbarElements = toolbarElementIds;
+        public virtual void OnWillBeDestroyed() { }
     }
 }
 
