@@ -375,8 +375,8 @@ namespace TimberVisualiser.BlockObjectVisualiser
             // 0.1 is added before the axes are swapped, then 0.05 is taken from the centre. The
             // cube overhangs every face by 0.05, so it does not sit flush with the occupation
             // mesh.
-            var specSize = new Vector3((float)_blockObject.BlocksSpecification.Size.x + 0.1f, (float)_blockObject.BlocksSpecification.Size.y + 0.1f,
-                (float)_blockObject.BlocksSpecification.Size.z + 0.1f);
+            var specSize = new Vector3(_blockObject.BlocksSpecification.Size.x + 0.1f, _blockObject.BlocksSpecification.Size.y + 0.1f,
+                _blockObject.BlocksSpecification.Size.z + 0.1f);
             var cubeSize = specSize.TimberbornToUnityVector();
             var cubePos = (cubeSize / 2).CorrectFromBaseZ(_blockObject.BaseZ) - new Vector3(0.05f, 0.05f, 0.05f);
 

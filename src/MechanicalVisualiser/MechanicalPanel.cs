@@ -85,7 +85,7 @@ namespace TimberVisualiser.MechanicalVisualiser
         public static void DrawGizmos(BlockObject blockObject, GizmoType aGizmoType) { 
 
             // Check there is a selection and visuals are enabled before drawing
-            if (Selection.activeGameObject == null || (bool)!Selection.activeGameObject || !_showVisualisations)
+            if (Selection.activeGameObject == null || !Selection.activeGameObject || !_showVisualisations)
             {
                 return;
             }
@@ -281,7 +281,7 @@ namespace TimberVisualiser.MechanicalVisualiser
         private static (Vector3 position, Quaternion rotation) MechanicalMarkerPosition(TransputSpecification transput)
         {
             // get the position of the block + the given offset for the direction marker
-            Vector3 position = (Vector3)Utility.VisualiserFunctions.TimberbornToUnityVector(transput.Offset) + new Vector3(0.5f, 0.5f, 0f);
+            Vector3 position = Utility.VisualiserFunctions.TimberbornToUnityVector(transput.Offset) + new Vector3(0.5f, 0.5f, 0f);
 
             // determine the block's base Z
             int blockZ = _hasBlockObject ? _blockObject.BaseZ : 0;
@@ -291,7 +291,7 @@ namespace TimberVisualiser.MechanicalVisualiser
             var (directionPosition, rotation) = DirectionPositionAndRotation(transput.Direction3D);
             position = position + directionPosition;
 
-            return (Utility.VisualiserFunctions.CorrectFromBaseZ(position, (float)blockZ), rotation);
+            return (Utility.VisualiserFunctions.CorrectFromBaseZ(position, blockZ), rotation);
         }
         /// <summary>
         /// Calculates multiple mechanical marker positions for cluster gizmos.
@@ -312,8 +312,8 @@ namespace TimberVisualiser.MechanicalVisualiser
             // Same corner-to-centre shift and BaseZ correction as for transputs, applied once per
             // block; the direction offsets are added afterwards.
             Vector3 pos = Utility.VisualiserFunctions.CorrectFromBaseZ(
-                (Vector3)Utility.VisualiserFunctions.TimberbornToUnityVector(coords) + new Vector3(0.5f, 0.5f, 0f),
-                (float)blockZ
+                Utility.VisualiserFunctions.TimberbornToUnityVector(coords) + new Vector3(0.5f, 0.5f, 0f),
+                blockZ
             );
 
             // Create a list to store the new markers

@@ -108,7 +108,7 @@ namespace TimberVisualiser.BlockObjectVisualiser.MeshGeneration
                                      OccupationTemplate.CutOffs.Y[minorCoordinate.y]) / 2,
                                     (OccupationTemplate.CutOffs.XZ[minorCoordinate.z + 1] +
                                      OccupationTemplate.CutOffs.XZ[minorCoordinate.z]) / 2) +
-                                (Vector3)majorCoordinate;
+                                majorCoordinate;
 
                             // The size is the gap between the same two cut-offs, so voxels within
                             // a block can differ in size. With 0 and 0.25 the width is 0.25.
