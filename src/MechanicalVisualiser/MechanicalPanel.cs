@@ -168,10 +168,10 @@ namespace TimberVisualiser.MechanicalVisualiser
         private static List<ConnectableBlockJson> GetClusterElement(GameObject instance)
         {
 
-            // Step 1: Load the assembly containing ClusterElementSpecification
+            // Load the assembly containing ClusterElementSpecification
             var clustersAssembly = Assembly.Load("Timberborn.Clusters");
 
-            // Step 2: Get the type using its full name with namespace
+            // Get the type using its full name with namespace
             var type = clustersAssembly.GetType("Timberborn.Clusters.ClusterElementSpecification");
             if (type == null)
             {

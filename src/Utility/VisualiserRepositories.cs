@@ -33,8 +33,6 @@ internal static class VisualiserRepositories {
   public static VisualElement GetVisualElement(string name) {
     // If no view exists at this path, tree is null and Instantiate fails.
     var tree = AssetDatabase.LoadAssetAtPath<VisualTreeAsset>($"{UIPath}{name}.uxml");
-    var el = tree.Instantiate();
-
-    return el;
+    return tree.Instantiate();
   }
 }

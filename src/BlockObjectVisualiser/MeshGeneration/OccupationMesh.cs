@@ -45,7 +45,7 @@ namespace TimberVisualiser.BlockObjectVisualiser.MeshGeneration
 
         private void DrawEdges()
         {
-            // Edges is never assigned in the code shown here.
+            // Nothing assigns Edges, so it is null here.
             Gizmos.color = VisualiserSettings.OccupationFill.Opaque();
 
             foreach (var edge in Edges) Gizmos.DrawLine(edge.Start, edge.End);
