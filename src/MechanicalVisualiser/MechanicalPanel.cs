@@ -143,7 +143,7 @@ namespace TimberVisualiser.MechanicalVisualiser
         {
             // Rebuilt on every gizmo draw through reflection and a JSON round trip, so this cost
             // is paid each time the scene view repaints.
-            _clusterConnectableBlocks = GetClusterElement(activeObj);
+            _clusterConnectableBlocks = GetClusterConnectableBlocks(activeObj);
 
             if (_clusterConnectableBlocks.Count > 0)
             {
@@ -165,7 +165,7 @@ namespace TimberVisualiser.MechanicalVisualiser
         /// Returns an empty list, never null, when the type, the component or the property value is
         /// missing, so callers can check Count directly.
         /// </summary>
-        private static List<ConnectableBlockJson> GetClusterElement(GameObject instance)
+        private static List<ConnectableBlockJson> GetClusterConnectableBlocks(GameObject instance)
         {
 
             // Load the assembly containing ClusterElementSpecification
@@ -187,11 +187,11 @@ namespace TimberVisualiser.MechanicalVisualiser
                 return new List<ConnectableBlockJson>();
             }
 
-            // only getting the first property, which is what we need
-            PropertyInfo firstProperty = type.GetProperty("ConnectableBlocks", BindingFlags.Public | BindingFlags.Instance);
+            // only the ConnectableBlocks property is needed
+            PropertyInfo connectableBlocksProperty = type.GetProperty("ConnectableBlocks", BindingFlags.Public | BindingFlags.Instance);
 
             // Get the property value
-            object propertyValue = firstProperty?.GetValue(component);
+            object propertyValue = connectableBlocksProperty?.GetValue(component);
 
             if (propertyValue == null)
             {

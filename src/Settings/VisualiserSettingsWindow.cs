@@ -39,7 +39,7 @@ namespace TimberVisualiser.Settings
         {
             // Sets a minimum size that keeps the colour rows readable.
             minSize = new Vector2(300, 200);
-            SetVariables();
+            LoadColours();
         }
 
         protected void OnGUI()
@@ -149,7 +149,7 @@ namespace TimberVisualiser.Settings
                     VisualiserSettings.ResetSettings();
                     // The local copies must be reloaded after the reset. Otherwise the next GUI
                     // pass would write the old colours back over the reset values.
-                    SetVariables();
+                    LoadColours();
                     _showResetConfirmation = false;
                 }
 
@@ -166,7 +166,7 @@ namespace TimberVisualiser.Settings
             SceneView.RepaintAll();
         }
 
-        private static void SetVariables()
+        private static void LoadColours()
         {
             _occupationFill = VisualiserSettings.OccupationFill;
             _occupationSlicerFill = VisualiserSettings.OccupationSlicerFill;
